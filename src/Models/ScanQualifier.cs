@@ -1,0 +1,49 @@
+using System;
+using SQLite;
+
+namespace AttendeTrack.Models
+{
+    /// <summary>
+    /// One answer option attached to one scan, found by app key, barcode and option code.
+    /// </summary>
+    public class ScanQualifier
+    {
+        [PrimaryKey]
+        public string id
+        {
+            // Read-only and built by joining three fields, so the stored row follows whatever
+            // those fields hold when it is written.
+            get { return appKey + scanCode + qualifierCode ; }
+        }
+
+
+        [MaxLength(8)]
+        public string appKey { get; set; }
+        [MaxLength(25)]
+        public string scanCode { get; set; }
+        /// <summary>
+        /// This is marked as a key as well as id, so equality and lookups depend on both.
+        /// </summary>
+        [PrimaryKey, MaxLength(25)]
+        public string qualifierCode { get; set; }
+        public DateTime added { get; set; }
+
+        public ScanQualifier()
+        {
+            added = DateTime.Now;
+        }
+
+        public ScanQualifier(string appKey, string scanCode, string qualifierCode) : this()
+        {
+            this.appKey = appKey;
+            this.scanCode = scanCode;
+            this.qualifierCode = qualifierCode;
+        }
+
+        public ScanQualifier(string appKey, string scanCode, string qualiferCode, DateTime added) : this(appKey, scanCode, qualiferCode)
+        {
+            this.added = added;
+        }
+
+    }
+}
