@@ -81,9 +81,8 @@ namespace AttendeTrack.Views
             }
             catch
             {
-                // The button is left disabled on this path.
                 await DisplayAlert("Unable to connect to server", "Unable to load your event. Please log in again.", "Ok");
-               
+                button.IsEnabled = true;
             }
         }
     }
