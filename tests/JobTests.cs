@@ -74,4 +74,116 @@ namespace AttendeTrack.Tests
             Assert.Equal("Spring Trade Expo", theEvent.tradeShowProgram.name);
         }
     }
+
+    public class ScanTests : PhoneTest
+    {
+        [Fact]
+        public void ALeadIsQualifiedAndItsAnswersShownAgain()
+        {
+            Home();
+            Tap("SCAN");
+            string screen = Run("scan 0042");
+            Assert.Contains("(vibrate)", screen);
+            Assert.Contains("1. switch: off\n2. label: Call back\n3. switch: off\n4. label: Has budget\n5. switch: off\n6. label: Wants a demo\n7. entry: \n", screen);
+            Tap("Call back");
+            Tap("Wants a demo");
+            Type("entry:", " Wants pricing");
+            screen = Tap("Complete");
+            Assert.Contains("camera: scanning", screen);
+            Assert.Contains("label: Last barcode: 0042", screen);
+            Assert.Contains("label: 1 scans stored", Tap("Home"));
+            Tap("SCAN");
+            Assert.Contains("1. switch: on\n2. label: Call back\n3. switch: off\n4. label: Has budget\n5. switch: on\n6. label: Wants a demo\n7. entry: Wants pricing\n", Run("scan 0042"));
+        }
+
+        [Theory]
+        [InlineData("lead.json")]
+        [InlineData("session.json")]
+        public void WithoutQualifiersTheBadgeIsStoredAtOnce(string eventFile)
+        {
+            Home(eventFile);
+            if (eventFile == "lead.json")
+            {
+                Tap("Options");
+                Assert.Contains("switch: off", Tap("Show qualifiers"));
+                Tap("Done");
+            }
+            Tap("SCAN");
+            string screen = Run("scan 0042 CODE_39");
+            Assert.Contains("(vibrate)", screen);
+            Assert.Contains("label: Last barcode: 0042", screen);
+            Assert.Contains("camera: scanning, torch on", Tap("Flash"));
+            Assert.Contains("label: 1 scans stored", Tap("Home"));
+            Assert.Empty(Read(ScanService.GetAllAsync).Single().scanQualifiers);
+        }
+
+        [Fact]
+        public void NotesAreCutTo255Characters()
+        {
+            Home();
+            Tap("SCAN");
+            Run("scan 0042");
+            Type("entry:", new string('n', 300));
+            Tap("Complete");
+            Assert.Equal(255, Read(ScanService.GetAllAsync).Single().notes.Length);
+        }
+    }
+
+    public class OptionTests : PhoneTest
+    {
+        [Fact]
+        public void ScansAreDeletedAndLogOutShowsTheLastKey()
+        {
+            Home();
+            Tap("Options");
+            Assert.Contains("ALERT Delete Scans: No scan to be synced.", Tap("Delete Scans"));
+            Run("answer Ok");
+            Tap("Done");
+            Tap("SCAN");
+            Scan("0042", "Call back");
+            Tap("Home");
+            Tap("Options");
+            Assert.Contains("ALERT Delete Scans: WARNING", Tap("Delete Scans"));
+            Assert.Contains("ALERT Delete Complete: 1 scans deleted", Run("answer Yes"));
+            Run("answer Ok");
+            Assert.Equal(0, Read(() => ScanService.connection.Table<ScanQualifier>().CountAsync()));
+            Assert.Contains("label: 0 scans stored", Tap("Done"));
+            Tap("Options");
+            string screen = Tap("Log Out");
+            Assert.Contains("== Log into Attend-eTrack ==", screen);
+            Assert.Contains("entry: EXPO1234", screen);
+        }
+    }
+
+    public class SyncTests : PhoneTest
+    {
+        [Fact]
+        public void SyncSendsEachVisitWithItsAnswers()
+        {
+            Home();
+            Assert.Contains("ALERT Scan Sync: No scan to be synced.", Tap("SYNC"));
+            Run("answer Ok");
+            Tap("SCAN");
+            Scan("0042", "Call back");
+            Scan("0043", "Call back", "Has budget");
+            Tap("Home");
+            Assert.Contains("ALERT Sync Complete: 2 scans synced", Tap("SYNC"));
+            Assert.Contains("label: 0 scans stored", Run("answer Ok"));
+            Assert.Equal(new[] { "0042", "0043" }, server.Visits.Select(v => v["badgeCode"]).OrderBy(b => b));
+            Assert.Equal(new[] { "0042 CALL", "0043 BUDGET", "0043 CALL" }, server.Answers.Select(a => a["badgeCode"] + " " + a["qualifierCode"]).OrderBy(a => a));
+            Assert.All(server.Answers, a => Assert.Contains(server.Visits, v => v["transId"] == a["transId"] && v["badgeCode"] == a["badgeCode"]));
+        }
+
+        [Fact]
+        public void WithTheServerDownTheScansStay()
+        {
+            Home();
+            Tap("SCAN");
+            Scan("0042");
+            Tap("Home");
+            server.Dispose();
+            Assert.Contains("ALERT Sync Issue", Tap("SYNC"));
+            Assert.Contains("label: 1 scans stored\n5. button: SCAN\n6. button: SYNC\n", Run("answer Ok"));
+        }
+    }
 }

@@ -72,6 +72,13 @@ namespace AttendeTrack.Tests
 
         protected string Type(string text, string typed) => Run($"type {Number(text)} {typed}");
 
+        protected string Scan(string barcode, params string[] qualifiers)
+        {
+            Run("scan " + barcode);
+            Array.ForEach(qualifiers, qualifier => Tap(qualifier));
+            return Tap("Complete");
+        }
+
         // Runs app code on the phone's main thread and returns what it read.
         protected T Read<T>(Func<Task<T>> read)
         {

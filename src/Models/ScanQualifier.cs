@@ -11,9 +11,10 @@ namespace AttendeTrack.Models
         [PrimaryKey]
         public string id
         {
-            // Read-only and built by joining three fields, so the stored row follows whatever
-            // those fields hold when it is written.
+            // Built by joining three fields, so the stored row follows whatever those fields hold
+            // when it is written; the empty setter only lets sqlite-net map it as the key.
             get { return appKey + scanCode + qualifierCode ; }
+            set { }
         }
 
 
@@ -22,9 +23,9 @@ namespace AttendeTrack.Models
         [MaxLength(25)]
         public string scanCode { get; set; }
         /// <summary>
-        /// This is marked as a key as well as id, so equality and lookups depend on both.
+        /// Part of id, so the same option can be attached to many scans.
         /// </summary>
-        [PrimaryKey, MaxLength(25)]
+        [MaxLength(25)]
         public string qualifierCode { get; set; }
         public DateTime added { get; set; }
 
