@@ -47,12 +47,13 @@ namespace Phone
         public string Run(string command)
         {
             string[] words = command.Trim().Split(' ', 3);
+            string button = string.Join(" ", words.Skip(1));
             int.TryParse(words.ElementAtOrDefault(1), out int number);
             Element view = number > 0 && number <= views.Count ? views[number - 1] : null;
             switch (words[0])
             {
-                case "tap" when view is Button button:
-                    return Do(button.SendClicked);
+                case "tap" when view is Button tappedButton:
+                    return Do(tappedButton.SendClicked);
                 case "tap" when view is Switch toggle:
                     return Do(() => toggle.IsToggled = !toggle.IsToggled);
                 case "tap" when view is View tapped:
@@ -61,10 +62,10 @@ namespace Phone
                     return Do(() => input.Text = words.ElementAtOrDefault(2) ?? "");
                 case "scan" when words.Length > 1:
                     return Do(() => Camera(words[1], words.ElementAtOrDefault(2) ?? "CODE_128"));
-                case "answer" when alerts.Count > 0:
+                case "answer" when alerts.Count > 0 && (button == alerts[0].Accept || button == alerts[0].Cancel):
                     AlertArguments alert = alerts[0];
                     alerts.RemoveAt(0);
-                    return Do(() => alert.SetResult(command.Trim().Substring(7) == alert.Accept));
+                    return Do(() => alert.SetResult(button == alert.Accept));
                 case "back":
                     return Do(() => Application.Current.MainPage.SendBackButtonPressed());
             }
