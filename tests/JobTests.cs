@@ -1,8 +1,10 @@
 using System;
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
 using AttendeTrack.Models;
 using AttendeTrack.Services;
+using SQLite;
 using Xunit;
 
 namespace AttendeTrack.Tests
@@ -115,6 +117,22 @@ namespace AttendeTrack.Tests
             Assert.Contains("camera: scanning, torch on", Tap("Flash"));
             Assert.Contains("label: 1 scans stored", Tap("Home"));
             Assert.Empty(Read(ScanService.GetAllAsync).Single().scanQualifiers);
+        }
+
+        [Fact]
+        public void ScansStayWhenTheAnswerTableHasAnEarlierLayout()
+        {
+            using (var earlier = new SQLiteConnection(Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "AttendeTrack.db3")))
+            {
+                earlier.CreateTable<Scan>();
+                earlier.Insert(new Scan("EXPO1234", "0042"));
+                // Answers keyed by option code alone, with no id column.
+                earlier.Execute("create table ScanQualifier(appKey varchar(8), scanCode varchar(25), qualifierCode varchar(25) primary key not null, added bigint)");
+                earlier.Execute("insert into ScanQualifier values (?, ?, ?, ?)", "EXPO1234", "0042", "CALL", DateTime.Now.Ticks);
+            }
+            Assert.Contains("label: 1 scans stored", Home());
+            Tap("SCAN");
+            Assert.Contains("1. switch: on\n2. label: Call back\n3. switch: off\n", Run("scan 0042"));
         }
 
         [Fact]

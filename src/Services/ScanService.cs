@@ -166,8 +166,8 @@ namespace AttendeTrack.Services
         }
 
         /// <summary>
-        /// If creating the tables throws, both tables are dropped and rebuilt, and every stored
-        /// scan is lost.
+        /// If creating the tables throws, both tables are rebuilt in one transaction with their
+        /// rows put back, so no stored scan or answer is lost.
         /// </summary>
         private static async Task MakeTables()
         {
@@ -178,10 +178,17 @@ namespace AttendeTrack.Services
             }
             catch (System.Exception)
             {
-                await connection.DropTableAsync<Scan>();
-                await connection.DropTableAsync<ScanQualifier>();
-                await connection.CreateTableAsync<Scan>();
-                await connection.CreateTableAsync<ScanQualifier>();
+                await connection.RunInTransactionAsync(c =>
+                {
+                    List<Scan> scans = c.Table<Scan>().ToList();
+                    List<ScanQualifier> scanQualifiers = c.Table<ScanQualifier>().ToList();
+                    c.DropTable<Scan>();
+                    c.DropTable<ScanQualifier>();
+                    c.CreateTable<Scan>();
+                    c.CreateTable<ScanQualifier>();
+                    c.InsertAll(scans);
+                    c.InsertAll(scanQualifiers);
+                });
             }
         }
     }
