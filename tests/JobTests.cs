@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Net.Http;
 using AttendeTrack.Models;
 using AttendeTrack.Services;
 using SQLite;
@@ -74,6 +75,13 @@ namespace AttendeTrack.Tests
             TradeShowEvent theEvent = Read(phone.App.priviLinService.loadEventInfoAsync);
             Assert.Equal("Hall B, Booth 214", theEvent.name);
             Assert.Equal("Spring Trade Expo", theEvent.tradeShowProgram.name);
+            server.Dispose();
+            Exception error = Read(async () =>
+            {
+                try { await phone.App.priviLinService.LoadQualifiers(); return null; }
+                catch (Exception e) { return e; }
+            });
+            Assert.IsType<HttpRequestException>(error);
         }
     }
 

@@ -56,7 +56,7 @@ namespace AttendeTrack.Tests
             Run("answer Ok");
             return phone.Do(async () =>
             {
-                phone.App.priviLinService.LoadQualifiers();
+                await phone.App.priviLinService.LoadQualifiers();
                 INavigation navigation = phone.App.MainPage.Navigation;
                 await navigation.PushAsync(new HomeScreen(await phone.App.priviLinService.loadEventInfoAsync()));
                 navigation.RemovePage(navigation.NavigationStack[0]);

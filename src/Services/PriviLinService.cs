@@ -211,10 +211,9 @@ namespace AttendeTrack.Services
         }
 
         /// <summary>
-        /// async void: the caller cannot await it, and errors here are not caught by the caller's
-        /// try.
+        /// Returns a task, so the caller's try catches a network or server failure here.
         /// </summary>
-        public async void LoadQualifiers()
+        public async Task LoadQualifiers()
         {
 
             await RefreshSession();

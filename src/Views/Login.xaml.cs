@@ -69,9 +69,8 @@ namespace AttendeTrack.Views
 
             try
             {
-                // Not awaited, so it runs alongside the event load, and its errors do not reach
-                // the catch below.
-                app.priviLinService.LoadQualifiers();
+                // Awaited, so its errors reach the catch below.
+                await app.priviLinService.LoadQualifiers();
 
                 var tradeshowEvent = await app.priviLinService.loadEventInfoAsync();
 
