@@ -176,8 +176,8 @@ namespace AttendeTrack.Services
             args.Add("authenticationToken", authenticationToken);
             args.Add("transId", transId);
             args.Add("appKey", sq.appKey);
-            args.Add("badgeCode", sq.scanCode);
-            args.Add("qualifierCode", sq.qualifierCode);
+            args.Add("badgeCode", sq.scanCode.Substring(0, Math.Min(sq.scanCode.Length, maxbarcodelength)));
+            args.Add("qualifierCode", sq.qualifierCode.Substring(0, Math.Min(sq.qualifierCode.Length, maxbarcodelength)));
             args.Add("scanned", sq.added.ToString("MM/dd/yyyy HH:mm:ss"));
 
             var response = await httpClient.PostAsync(endpoint, GetPostRequest("saveQualifier", args));
