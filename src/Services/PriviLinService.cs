@@ -4,8 +4,6 @@ using System.Net.Http;
 using System.Threading.Tasks;
 using AttendeTrack.Models;
 using Newtonsoft.Json;
-using SQLite;
-using static SQLite.SQLite3;
 
 namespace AttendeTrack.Services
 {
