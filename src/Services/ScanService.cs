@@ -63,7 +63,7 @@ namespace AttendeTrack.Services
         {
 
             await MakeTables();
-            int syncCount = 0;
+            int deleteCount = 0;
             List<Scan> scans = await GetAllAsync();
 
             foreach (Scan scan in scans)
@@ -73,10 +73,10 @@ namespace AttendeTrack.Services
                     await removeAsync(sq);
                 }
                 await removeAsync(scan);
-                syncCount += 1;
+                deleteCount += 1;
             }
 
-            return syncCount;
+            return deleteCount;
         }
 
         internal static async Task<bool> InUseAsync(Qualifier q)
@@ -90,8 +90,8 @@ namespace AttendeTrack.Services
         internal static async Task WriteAsync(Scan scan)
         {
             await MakeTables();
-            var test = await connection.Table<Scan>().Where(v => v.id.Equals(scan.id)).CountAsync();
-            if (test == 0)
+            var count = await connection.Table<Scan>().Where(v => v.id.Equals(scan.id)).CountAsync();
+            if (count == 0)
             {
                 await connection.InsertAsync(scan);
             }
@@ -161,8 +161,7 @@ namespace AttendeTrack.Services
         {
             // Matches on app key and barcode, the same parts as the scan id.
             var qScanQualifiers = connection.Table<ScanQualifier>().Where(v => v.appKey.Equals(scan.appKey) && v.scanCode.Equals(scan.barcode));
-            List<ScanQualifier> scans = await qScanQualifiers.ToListAsync();
-            return scans;
+            return await qScanQualifiers.ToListAsync();
         }
 
         /// <summary>
