@@ -41,7 +41,7 @@ namespace AttendeTrack.Models
             this.qualifierCode = qualifierCode;
         }
 
-        public ScanQualifier(string appKey, string scanCode, string qualiferCode, DateTime added) : this(appKey, scanCode, qualiferCode)
+        public ScanQualifier(string appKey, string scanCode, string qualifierCode, DateTime added) : this(appKey, scanCode, qualifierCode)
         {
             this.added = added;
         }

@@ -31,9 +31,9 @@ namespace AttendeTrack.Services
             {
                 // Updates by code, then inserts if no row matched, so repeated codes never
                 // duplicate.
-                var i = await connection.UpdateAsync(q);
+                var updated = await connection.UpdateAsync(q);
 
-                if (i == 0)
+                if (updated == 0)
                 {
                     await connection.InsertAsync(q);
                 }
